@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.XPath;
 
-using CALBEREL.Atlas.Application.API;
-using CALBEREL.Atlas.VDir.Adapter.Notes.Client;
-
 namespace CALBEREL.Atlas.VDir.Adapter.Notes
 {
     /// <summary>

@@ -287,7 +287,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
         }
 
         public VDNotesRecordRestricted(HashSet<string> a_requestedColumns, object a_notesDocument, VDNotesRecordFilter a_filter, Atlas.Log.IATLoggingEx a_logger)
-            : base(a_notesDocument as Domino.NotesDocument, a_filter, a_logger)
+            : base(a_notesDocument as VDNotesDocument, a_filter, a_logger)
         {
             m_requestedColumns = a_requestedColumns;
         }

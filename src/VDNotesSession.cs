@@ -134,7 +134,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
         public VDNotesView GetView(VDNotesDatabase a_database, string a_servername, string a_databasename, string a_viewname)
         {
             VDNotesView view = a_database.GetView(a_viewname);
-            if (view == null)
+            if (view.ObjectRef == null)
                 throw new VDirAdapterNotesException(ResXNotesCltExport.Ids_Exception_ViewNotAvailableObj(a_viewname));
 
             return view;

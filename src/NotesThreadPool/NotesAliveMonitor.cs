@@ -22,7 +22,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
 
         private Timer m_timer;
 
-		private eNotesAliveState m_state = eNotesAliveState.None;
+		private eNotesAliveState m_state = eNotesAliveState.NotChecked;
 
         private bool m_isRunning = false;
 

@@ -257,9 +257,9 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
                     m_removedWorkersInLastCheck += removed;
                 }
 
-                // Exits the process if more than 30 times the worker count were removed in one
-                // check; with 5 workers that means more than 150.
-                if (removed > 30 * m_workerCount)
+                // Exits the process once more than 30 times the worker count were removed in checks
+                // that left no worker alive; with 5 workers that means more than 150.
+                if (m_removedWorkersInLastCheck > 30 * m_workerCount)
                 {
                     Logger.ERROR(VDFormatStringWithPrefix.GetStringWithPrefix(m_nameForLog, "NotesThreadPoolManager.CheckWorkerThreads: "
                                                                                     + "Unreliable Notes session and workers. "

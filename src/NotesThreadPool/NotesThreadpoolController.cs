@@ -373,18 +373,21 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
         {
             shutdownIndexWorkersSynced();
             shutdownSearchWorkersSynced();
+            shutdownJobTypeAllWorkersSynced();
         }
 
         private void fillupWorkersIfNeccessarySynced(NotesDBConfig a_config)
         {
             fillupIndexWorkersIfNeccessarySynced(a_config);
             fillupSearchWorkersIfNeccessarySynced(a_config);
+            fillupJobTypeAllWorkersIfNeccessarySynced(a_config);
         }
 
         private void removeWorkersIfNecessary()
         {
             removeIndexWorkersIfNecessary();
             removeSearchWorkersIfNecessary();
+            removeJobTypeAllWorkersIfNecessarySynced();
         }
 
         private void shutdownIndexWorkersSynced()

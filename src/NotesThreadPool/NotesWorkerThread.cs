@@ -88,9 +88,15 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
             this.m_thread.Start();
         }
 
+        /// <summary>
+        /// A worker of NotesJobType.None serves both job types.
+        /// </summary>
         void threadMain()
         {
-            this.threadMainDefault();
+            if (this.m_jobType == NotesJobType.None)
+                this.threadMainJobTypeBoth();
+            else
+                this.threadMainDefault();
         }
 
         /// <summary>
