@@ -44,10 +44,9 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
             // Background, so a worker still waiting on the queue never keeps the process alive at
             // shutdown.
             m_thread = new Thread(this.Running) { IsBackground = true };
-            m_thread.Start();
-            // Set after Start, so the loop can see false at first and leave at once; the only
-            // guard is the 5 s queue wait before the check.
+            // Set before Start, so the loop never sees false before it has run once.
             m_isRunning = true;
+            m_thread.Start();
         }
 
         private void Running()
