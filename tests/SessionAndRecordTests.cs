@@ -91,29 +91,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.Tests
         }
     }
 
-    public class RecordTests : IDisposable
+    public class RecordTests : NamesDatabaseTest
     {
-        private readonly VDNotesSession m_session;
-        private readonly VDNotesDatabase m_database;
-
-        public RecordTests()
-        {
-            TestData.Reset();
-            m_session = VDNotesSession.Create(TestData.Password);
-            m_database = m_session.GetDatabase(TestData.Server, TestData.Names);
-        }
-
-        public void Dispose()
-        {
-            m_database.Dispose();
-            m_session.Dispose();
-        }
-
-        private VDNotesDocument alice()
-        {
-            return new VDNotesDocument(m_database.ObjectRef.GetDocumentByUNID(TestData.Alice));
-        }
-
         private static string[] values(IVDRecord a_record, string a_key)
         {
             IVDValue value;

@@ -49,6 +49,33 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.Tests
 namespace CALBEREL.Atlas.VDir.Adapter.Notes.Tests
 {
     /// <summary>
+    /// A session on the tests' data with names.nsf open, disposed after each test.
+    /// </summary>
+    public abstract class NamesDatabaseTest : IDisposable
+    {
+        protected readonly VDNotesSession m_session;
+        protected readonly VDNotesDatabase m_database;
+
+        protected NamesDatabaseTest()
+        {
+            TestData.Reset();
+            m_session = VDNotesSession.Create(TestData.Password);
+            m_database = m_session.GetDatabase(TestData.Server, TestData.Names);
+        }
+
+        public void Dispose()
+        {
+            m_database.Dispose();
+            m_session.Dispose();
+        }
+
+        protected VDNotesDocument alice()
+        {
+            return new VDNotesDocument(m_database.ObjectRef.GetDocumentByUNID(TestData.Alice));
+        }
+    }
+
+    /// <summary>
     /// A derived adapter config, as an adapter writes one; the adapter node it reads is chosen
     /// per test.
     /// </summary>

@@ -1,4 +1,3 @@
-using System;
 using System.Xml.Linq;
 using CALBEREL.Atlas.VDir.Adapter.Notes.Transfer;
 using CALBEREL.Atlas.VDir.LDAP.Rfc2251;
@@ -52,26 +51,15 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.Tests
         }
     }
 
-    public class TransferTests : IDisposable
+    public class TransferTests : NamesDatabaseTest
     {
         private static readonly NotesTransferStrategyFactory s_factory = new NotesTransferStrategyFactory();
         private readonly NotesTransferStrategyData m_data = new NotesTransferStrategyData { NotesConfig = TestData.Config(), AdapterType = "NOTES" };
-        private readonly VDNotesSession m_session;
-        private readonly VDNotesDatabase m_database;
         private readonly VDNotesRecord m_record;
 
         public TransferTests()
         {
-            TestData.Reset();
-            m_session = VDNotesSession.Create(TestData.Password);
-            m_database = m_session.GetDatabase(TestData.Server, TestData.Names);
-            m_record = new VDNotesRecord(new VDNotesDocument(m_database.ObjectRef.GetDocumentByUNID(TestData.Alice)), null, null, "test");
-        }
-
-        public void Dispose()
-        {
-            m_database.Dispose();
-            m_session.Dispose();
+            m_record = new VDNotesRecord(alice(), null, null, "test");
         }
 
         private bool transfer(IVDTransferStrategySettings a_settings, object a_param, IVDValue a_destVal)

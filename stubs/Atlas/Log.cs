@@ -36,7 +36,6 @@ namespace CALBEREL.Atlas.Log
     /// </summary>
     public interface IATActivityTracer : IDisposable
     {
-        Guid ActivityId { get; }
     }
 
     public interface IATLog
@@ -225,12 +224,9 @@ namespace CALBEREL.Atlas.Log
     {
         private readonly Guid m_previous;
 
-        public Guid ActivityId { get; private set; }
-
         public ATActivityTracer(Guid a_activityId)
         {
             m_previous = Trace.CorrelationManager.ActivityId;
-            ActivityId = a_activityId;
             Trace.CorrelationManager.ActivityId = a_activityId;
         }
 

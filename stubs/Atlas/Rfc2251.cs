@@ -29,11 +29,6 @@ namespace CALBEREL.Atlas.VDir.LDAP.Rfc2251
                 throw new ArgumentException(m_dn + " is not below " + a_baseDN.m_dn + ".");
             return m_dn.RDNs.Cast<RDN>().Take(m_dn.countRDNs() - a_baseDN.m_dn.countRDNs()).ToList();
         }
-
-        public override string ToString()
-        {
-            return m_dn.ToString();
-        }
     }
 
     public class RfcSearchRequest
