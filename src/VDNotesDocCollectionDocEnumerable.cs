@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using CALBEREL.Atlas.Log;
 using Domino;
 
@@ -7,7 +6,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
 {
     /// <summary>
     /// The documents of a collection; owns the collection. A null collection, which the factory
-    /// passes on after an error, gives nothing.
+    /// passes on after an error, gives nothing, as an empty one does: Current stays null.
     /// </summary>
     public class VDNotesDocCollectionDocEnumerable : IVDNotesDocEnumerable
     {
@@ -31,7 +30,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             if (collection == null)
             {
                 m_log.TRACE("VDNotesDocCollectionDocEnumerable: no collection, no documents.");
-                return Enumerable.Empty<VDNotesDocument>().GetEnumerator();
+                return new List<VDNotesDocument>().GetEnumerator();
             }
             return VDNotesDocument.Walk(a_startPos, collection.GetFirstDocument, collection.GetNthDocument, collection.GetNextDocument);
         }

@@ -208,6 +208,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.Tests
         [Theory]
         [InlineData("names.nsf", eNotesAliveState.Alive, null)]
         [InlineData("empty.nsf", eNotesAliveState.Error, "The Notes database contains no documents.")]
+        [InlineData("gone.nsf", eNotesAliveState.Error, "The Notes database contains no documents.")]
         public void FirstCheck_ReportsTheState(string a_database, eNotesAliveState a_state, string a_error)
         {
             using (var monitor = new NotesAliveMonitor())
