@@ -73,7 +73,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
         /// class, each TImpl gets its own lock and its own singleton.
         /// </summary>
         private static readonly object s_lock = new Object();
-        private static TImpl s_instance = null;
+        private static volatile TImpl s_instance = null;
 
         #endregion // Singleton
 
@@ -97,7 +97,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
 
         /// <summary>
         /// Hook for derived configs to read extra settings from the same document; it runs last in
-        /// initialize, and any exception it throws clears everything already read.
+        /// initialize, and any exception it throws clears everything already read and sets
+        /// LastError.
         /// </summary>
         protected virtual bool addAdapterInitialization(XPathNavigator navigator)
         {
@@ -264,7 +265,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
 
         /// <summary>
         /// Double-checked creation: the unlocked read is the fast path, and the second check under
-        /// s_lock makes sure only one thread builds and initializes the singleton.
+        /// s_lock makes sure only one thread builds and initializes the singleton. It is published
+        /// only once initialized, so the fast path never sees it while it is still loading.
         /// </summary>
         private static TImpl getInstance()
         {
@@ -275,11 +277,9 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                 {
                     if (s_instance == null)
                     {
-                        s_instance = new TImpl();
-                        // initialize runs before s_instance is published outside the lock, but
-                        // other threads may already see the object through the field while it is
-                        // still loading.
-                        s_instance.initialize();
+                        TImpl created = new TImpl();
+                        created.initialize();
+                        s_instance = created;
                     }
                     obj = s_instance;
                 }
@@ -321,7 +321,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
         {
             // Clears first so stale values from an earlier load never survive a reload. The catch
             // clears again so a partial read is discarded and the object falls back to None /
-            // null.
+            // null, and LastError tells why.
             clear();
             try
             {
@@ -336,9 +336,11 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                 initDebugMailboxes(navigator);
                 addAdapterInitialization(navigator);
             }
-            catch
+            catch (Exception e)
             {
                 clear();
+                // A failed path lookup has already set its own error.
+                m_LastError = m_LastError ?? e.Message;
             }
         }
 
@@ -359,7 +361,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                 tryParseNotesMailboxTraceListingType(sValue, out m_mailboxListingType);
                 // If the mailboxes node is missing, this dereference throws; the catch then leaves
                 // the list null while the listing type stays as parsed.
-                iterator = navigatorMailboxesNode.SelectChildren(XPathNodeType.All);
+                iterator = navigatorMailboxesNode.SelectChildren(XPathNodeType.Element);
                 if (iterator != null)
                 {
                     debugMailboxList = new Dictionary<string, string>();
@@ -368,8 +370,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                         if (navigator != null)
                         {
                             getValue(navigator, out sValue);
-                            // Empty values and duplicate keys are skipped silently. Child nodes of
-                            // every type are read, so comments also count as entries.
+                            // Empty values and duplicate keys are skipped silently. Only element
+                            // children are read, so comments and text beside them are no entries.
                             add(sValue, debugMailboxList);
                         }
                     }

@@ -377,12 +377,14 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             string reg = null;
             try
             {
-                RegistryKey registryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, rview);
-                RegistryKey regKey = registryKey.OpenSubKey(@"SOFTWARE\CALBEREL\XPhoneServer");
-                // A missing subkey makes regKey null, and the exception is reported through
-                // sError; a missing value gives "".
-                reg = (string)regKey.GetValue("InstallDir", "");
-                sError = null;
+                using (RegistryKey registryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, rview))
+                using (RegistryKey regKey = registryKey.OpenSubKey(@"SOFTWARE\CALBEREL\XPhoneServer"))
+                {
+                    // A missing subkey makes regKey null, and the exception is reported through
+                    // sError; a missing value gives "".
+                    reg = (string)regKey.GetValue("InstallDir", "");
+                    sError = null;
+                }
             }
             catch (Exception e) { reg = null; sError = e.ToString(); }
             return reg;

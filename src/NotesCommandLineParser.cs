@@ -355,8 +355,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
 
         private void parseCommandLineArgs(string[] args)
         {
-            // Null or empty args return early and keep the previous results. A repeated key such
-            // as "-a -A" makes Dictionary.Add throw.
+            // Null or empty args return early and keep the previous results. Of a repeated key
+            // such as "-a -A" the last one counts.
             Dictionary<string, NotesCommandLineArg> tmpCmdArgs = new Dictionary<string, NotesCommandLineArg>();
             if (args == null)
             {
@@ -373,7 +373,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                     NotesCommandLineArg parsed = parseArg(sArg);
                     if (parsed != null)
                     {
-                        tmpCmdArgs.Add(parsed.Key, parsed);
+                        tmpCmdArgs[parsed.Key] = parsed;
                     }
                 }
             }
@@ -383,7 +383,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
         private void matchCommandLineArgs(string[] args)
         {
             // Same as parseCommandLineArgs but only predefined keys survive. With no predefined
-            // keys, nothing matches.
+            // keys, nothing matches; of a repeated key the last one counts.
             Dictionary<string, NotesCommandLineArg> tmpCmdArgs = new Dictionary<string, NotesCommandLineArg>();
             if (args == null)
             {
@@ -400,7 +400,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                     NotesCommandLineArg matched = matchArg(sArg);
                     if (matched != null)
                     {
-                        tmpCmdArgs.Add(matched.Key, matched);
+                        tmpCmdArgs[matched.Key] = matched;
                     }
                 }
             }

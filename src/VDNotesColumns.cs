@@ -149,10 +149,10 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             HashSet<string> columnList = new HashSet<string>();
             using (VDNotesView view = a_session.GetView(a_database, a_servername, a_databaseName, a_viewName))
             {
-                // ColumnNames is cast with "as", so a result that is not an object array leaves
-                // this null and the loop below throws.
+                // ColumnNames is cast with "as"; a result that is not an object array, as for a
+                // view without columns, gives no columns.
                 object[] columnArray = ((IView)view.ObjectRef).ColumnNames as object[];
-                foreach (object column in columnArray)
+                foreach (object column in columnArray ?? new object[0])
                 {
                     // fill list
                     if (column != null)

@@ -78,8 +78,13 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             try
             {
                 var notesCollection = new List<VDNotesDocument>();
-                // The document is looked up by the RDN value used as its universal ID; a lookup
-                // that throws is logged and gives null instead of a list.
+                // The document is looked up by the RDN value used as its universal ID; one outside
+                // the configured view or filter is not found. A lookup that throws is logged and
+                // gives null instead of a list.
+                if (!IsInScope(a_database, a_notesConfig, a_universalID, log))
+                {
+                    return notesCollection;
+                }
                 var onlyOneDocument = new VDNotesDocument(a_database.ObjectRef.GetDocumentByUNID(a_universalID));
                 notesCollection.Add(onlyOneDocument);
                 return notesCollection;
@@ -89,6 +94,43 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                 log.ERROR(e);
             }
             return null;
+        }
+
+        /// <summary>
+        /// Determines whether the document is one of the configured view's or filter's documents,
+        /// which limit what the adapter reads; without either, every document of the database is.
+        /// </summary>
+        private static bool IsInScope(VDNotesDatabase a_database, NotesDBConfig a_notesConfig, string a_universalID, IATLog a_log)
+        {
+            IVDNotesDocEnumerable scope;
+            if (a_notesConfig.UseView)
+            {
+                scope = new VDNotesViewDocEnumerable(null, a_database.GetView(a_notesConfig.Viewname));
+            }
+            else if (a_notesConfig.UseFilter)
+            {
+                scope = new VDNotesDocCollectionDocEnumerable(new VDNotesDocumentCollection(null, a_database.ObjectRef.Search(a_notesConfig.Filter, null, int.MaxValue)), a_log);
+            }
+            else
+            {
+                return true;
+            }
+            // The database stays open: the scope is handed no database to release.
+            using (scope)
+            {
+                IEnumerator<VDNotesDocument> documents = scope.GetDocEnumerator(0);
+                while (documents.MoveNext())
+                {
+                    using (VDNotesDocument document = documents.Current)
+                    {
+                        if (string.Equals(document.ObjectRef.UniversalID, a_universalID, StringComparison.OrdinalIgnoreCase))
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+            return false;
         }
 
         /// <summary>

@@ -48,8 +48,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             var returnValue = new HashSet<string>();
 
             string[] requestedAttributes = a_searchRequest.attributesArray;
-            // No attributes or a lone "*" selects every mapped source field.
-            if (requestedAttributes.Length == 0 || (requestedAttributes.Length == 1 && requestedAttributes[0] == "*"))  /* get all attributes --> structured mode */
+            // No attributes or a "*" among them selects every mapped source field.
+            if (requestedAttributes.Length == 0 || requestedAttributes.Contains("*"))  /* get all attributes --> structured mode */
             {
                 /* use attributes configured for mapping */
                 foreach (VDMappingEntry currEntry in a_mapping)
@@ -72,8 +72,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             }
             else
             {
-                /* use attributes intersection of requested and configured attributes */
-                var requestedAttributesSet = new HashSet<string>(requestedAttributes);
+                /* use attributes intersection of requested and configured attributes; LDAP names ignore case */
+                var requestedAttributesSet = new HashSet<string>(requestedAttributes, StringComparer.OrdinalIgnoreCase);
 
                 /* use attributes configured for mapping */
                 foreach (VDMappingEntry currEntry in a_mapping)

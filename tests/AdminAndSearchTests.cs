@@ -143,6 +143,18 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.Tests
             }
         }
 
+        [Theory]
+        [InlineData("People", null, TestData.Alice, 1)]
+        [InlineData("People", null, TestData.Group, 0)]
+        [InlineData(null, "SELECT Form = \"Person\"", TestData.Group, 0)]
+        public void DocumentCollection_OneUid_OnlyInsideTheViewOrFilter(string a_view, string a_filter, string a_uid, int a_count)
+        {
+            using (IVDNotesDocEnumerable one = VDNotesEnumeratorFactory.CreateDocumentCollection(m_adapterDN, m_session, TestData.Config(a_view, a_filter), request("uid=" + a_uid + "," + TestData.AdapterDN, 0), "test"))
+            {
+                Assert.Equal(a_count, unids(one).Count);
+            }
+        }
+
         private List<RfcSearchResultEntry> search(RfcSearchRequest a_request, NotesTransferStrategyData a_data, INotesAtlasConfig a_debugConfig = null, CALBEREL.Atlas.Log.IATLog a_log = null)
         {
             var transferer = new VDNotesSearchResultTransferer(new NotesTransferStrategyFactory(), new TestAdapter(), "test");
@@ -189,7 +201,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.Tests
             Assert.DoesNotContain("docref", all);
             Assert.Equal(all, VDNotesFilterHelper.GetRequestedAttributes(request(TestData.AdapterDN, 1), mapping));
             Assert.Equal(new[] { "UniversalID" }, VDNotesFilterHelper.GetRequestedAttributes(request(TestData.AdapterDN, 1, "1.1"), mapping));
-            Assert.True(VDNotesFilterHelper.GetRequestedAttributes(request(TestData.AdapterDN, 1, "mail", "givenName", "adapter"), mapping)
+            Assert.Equal(all, VDNotesFilterHelper.GetRequestedAttributes(request(TestData.AdapterDN, 1, "*", "+"), mapping));
+            Assert.True(VDNotesFilterHelper.GetRequestedAttributes(request(TestData.AdapterDN, 1, "MAIL", "givenName", "adapter"), mapping)
                 .SetEquals(new[] { "email_1", "FirstName", "UniversalID" }));
         }
 

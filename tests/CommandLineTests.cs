@@ -32,6 +32,18 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.Tests
             Assert.Null(parser["other"]);
         }
 
+        [Fact]
+        public void RepeatedArgument_TheLastCounts()
+        {
+            var parser = new NotesCommandLineParser(new[] { "Server" });
+            parser.Parse(new[] { "-server:Alpha", "/SERVER=Beta", "-x" });
+
+            Assert.Equal("Beta", parser["server"].Value);
+            Assert.NotNull(parser["x"]);
+            parser.Match(new[] { "-Server:Alpha", "server:Gamma" });
+            Assert.Equal("Gamma", parser["server"].Value);
+        }
+
         [Theory]
         [InlineData("-")]
         [InlineData("/")]

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Xml.XPath;
 using Xunit;
 
@@ -57,6 +58,23 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.Tests
         }
 
         [Fact]
+        public void Instance_IsHandedOutOnlyOnceLoaded()
+        {
+            var first = new Thread(() => { var loaded = SlowConfig.Instance; });
+            first.Start();
+            Assert.True(SlowConfig.Loading.WaitOne(5000));
+            string mail = null;
+            var second = new Thread(() => mail = SlowConfig.Instance.MailAddress);
+            second.Start();
+            second.Join(1000);
+            SlowConfig.Release.Set();
+            second.Join();
+            first.Join();
+
+            Assert.Equal("box@example.org", mail);
+        }
+
+        [Fact]
         public void NoConfigPath_ReportsLastError_AndReadsNothing()
         {
             Environment.SetEnvironmentVariable("ATLAS_CONFIG_FILE", null);
@@ -65,6 +83,30 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.Tests
             Assert.Contains("ATLAS_CONFIG_FILE", config.LastError);
             Assert.Null(config.MailboxName);
             Assert.Equal(NotesMailboxTraceListingType.None, config.ListMailboxes);
+        }
+    }
+
+    /// <summary>
+    /// A derived config whose hook holds its load until the test lets it go on.
+    /// </summary>
+    public class SlowConfig : NotesAtlasConfig<SlowConfig>
+    {
+        public static readonly ManualResetEvent Loading = new ManualResetEvent(false);
+        public static readonly ManualResetEvent Release = new ManualResetEvent(false);
+
+        public string MailAddress;
+
+        protected override string getAdapterName()
+        {
+            return "listed";
+        }
+
+        protected override bool addAdapterInitialization(XPathNavigator navigator)
+        {
+            Loading.Set();
+            Release.WaitOne(10000);
+            getValue(selectMailboxNode(navigator, NodeAdapterMail), out MailAddress);
+            return true;
         }
     }
 
