@@ -57,7 +57,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
 
         /// <summary>
         /// Not locked; concurrent callers may both pass the disposed check, and clearing twice is
-        /// harmless because the second pass finds null queues.
+        /// harmless because the second pass finds null queues, before or under the lock.
         /// </summary>
         public void Close()
         {
@@ -207,6 +207,10 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
                 saveCopy = a_queue;
                 a_queue = null;
             }
+            if (null == saveCopy)
+            {
+                return true;
+            }
             foreach (NotesSearchJob van in saveCopy)
             {
                 try
@@ -286,6 +290,12 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
             Boolean success = false;
             lock (m_lock)
             {
+                // A queue closed meanwhile takes no job: Close has finished its jobs already, so
+                // the caller finishes this one.
+                if (m_disposed)
+                {
+                    return false;
+                }
                 // Recreates a queue nulled by Clear, so jobs added after Clear are accepted again.
                 if (null == queue)
                 {

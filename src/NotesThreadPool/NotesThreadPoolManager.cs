@@ -174,16 +174,24 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
         }
 
         /// <summary>
-        /// Runs once per arm and always rearms itself in finally, so a failing check never stops
-        /// the watchdog.
+        /// Runs once per arm and rearms itself in finally, so a failing check never stops the
+        /// watchdog. It checks and rearms under the lock that DeInit stops under, so after DeInit
+        /// it neither starts workers nor rearms.
         /// </summary>
         void CheckWorkerThreads(object a_state)
         {
             try
             {
-                removeDeadWorkers();
+                lock (this.m_lock)
+                {
+                    if (this.IsStoppingOrStopped)
+                    {
+                        return;
+                    }
+                    removeDeadWorkers();
 
-                InitOrRefreshWorkers(m_notesConfig, this.m_workerCount);
+                    InitOrRefreshWorkers(m_notesConfig, this.m_workerCount);
+                }
             }
             catch (Exception ex)
             {
@@ -191,7 +199,13 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
             }
             finally
             {
-                this.m_watchDogtimer.Change(NotesThreadPoolManager.WatchDogTimerIntervall, Timeout.InfiniteTimeSpan);
+                lock (this.m_lock)
+                {
+                    if (this.IsStoppingOrStopped == false)
+                    {
+                        this.m_watchDogtimer.Change(NotesThreadPoolManager.WatchDogTimerIntervall, Timeout.InfiniteTimeSpan);
+                    }
+                }
             }
         }
 
@@ -247,8 +261,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
                 }
 
                 // The running total resets whenever some workers are still alive after removal and
-                // only grows when every remaining worker was removed.
-                if (removed < m_workerList.Count)
+                // only grows when every worker was removed.
+                if (m_workerList.Count > 0)
                 {
                     m_removedWorkersInLastCheck = 0;
                 }

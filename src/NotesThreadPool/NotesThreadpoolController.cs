@@ -99,8 +99,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
             m_indexWorkerCount = a_indexWorkerCount;
             m_searchWorkerCount = a_searchWorkerCount;
             m_jobTypeAllWorkerCount = a_jobTypeAllWorkerCount;
-            // Created without due time, so this first timer never fires; Startup replaces it with
-            // a running one.
+            // Created without due time, so this first timer never fires; Startup disposes it and
+            // replaces it with a running one.
             m_watchdogTimer = new System.Threading.Timer(_onWatchdogTimer_Elapsed);
             m_logger = a_logger;
             if (null == m_logger)
@@ -126,7 +126,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
             {
                 m_watchdogTimerActive = false;
                 // Both branches do the same thing; the lock only orders the swap against
-                // disposeTimer.
+                // disposeTimer. The timer that is replaced is disposed, so it never fires again.
+                m_watchdogTimer?.Dispose();
                 m_watchdogTimer = new System.Threading.Timer(_onWatchdogTimer_Elapsed, null, m_timerInterval, m_timerInterval);
                 return true;
             }
@@ -134,6 +135,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
             lock (a_lock)
             {
                 m_watchdogTimerActive = false;
+                m_watchdogTimer?.Dispose();
                 m_watchdogTimer = new System.Threading.Timer(_onWatchdogTimer_Elapsed, null, m_timerInterval, m_timerInterval);
                 return true;
             }
@@ -197,11 +199,20 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
                 // 100 ms, so ticks never overlap.
                 try
                 {
-                    removeWorkersIfNecessary();
+                    // Under m_lock, which Shutdown sets m_disposed under: a tick either ends
+                    // before Shutdown stops the workers or does nothing.
+                    lock (m_lock)
+                    {
+                        if (isDisposed())
+                        {
+                            return;
+                        }
+                        removeWorkersIfNecessary();
 
-                    // Uses the config saved by Startup, so later changes to the caller's object do
-                    // not affect new workers.
-                    fillupWorkersIfNeccessarySynced(m_notesConfig);
+                        // Uses the config saved by Startup, so later changes to the caller's object
+                        // do not affect new workers.
+                        fillupWorkersIfNeccessarySynced(m_notesConfig);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -290,13 +301,13 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
                 // Workers are started under m_lock, so a parallel Shutdown either sees them all or
                 // runs before any start.
                 fillupWorkersIfNeccessarySynced(notesconfig);
-            }
 
-            // The timer is created after the workers exist, so the first tick only replaces dead
-            // ones.
-            if (createWatchdogTimer(m_workerLock))
-            {
-                setTimerActive(true);
+                // The timer is created after the workers exist, so the first tick only replaces
+                // dead ones; under m_lock too, so a parallel Shutdown disposes it.
+                if (createWatchdogTimer(m_workerLock))
+                {
+                    setTimerActive(true);
+                }
             }
         }
         /// <summary>

@@ -17,8 +17,9 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
 
         private readonly NotesDBConfig m_notesConfig = null;
         /// <summary>
-        /// Cleared by Close, BeginShutdown and Join; the loop only sees the change after its
-        /// current wait or job ends, so stopping can lag by up to the 5000 ms wait plus one job.
+        /// Set before the thread starts; cleared by Close, BeginShutdown and Join. The loop only
+        /// sees the change after its current wait or job ends, so stopping can lag by up to the
+        /// 5000 ms wait plus one job.
         /// </summary>
         private bool m_continue = false;
         private Thread m_thread = null;
@@ -85,6 +86,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
             // Background so a worker still waiting on the queue never keeps the process alive on
             // exit.
             this.m_thread.IsBackground = true;
+            // Set before Start, so a stop asked for right after construction is not undone.
+            m_continue = true;
             this.m_thread.Start();
         }
 
@@ -107,9 +110,6 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
         {
             string message = null;
             VDNotesSession session = null;
-            // Set to true only once the thread is running, so IsAlive reports false until then
-            // even though the thread exists.
-            m_continue = true;
             try
             {
                 session = VDNotesSession.Create(this.m_notesConfig.Password);
@@ -177,7 +177,6 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
         {
             string message = null;
             VDNotesSession session = null;
-            m_continue = true;
             try
             {
                 session = VDNotesSession.Create(this.m_notesConfig.Password);
