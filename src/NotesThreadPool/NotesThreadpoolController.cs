@@ -10,8 +10,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
     public class NotesThreadpoolController
     {
         /// <summary>
-        /// Defaults match the counts passed by the single-argument constructor: 1 index, 5 search,
-        /// 1 job-type-all worker.
+        /// The worker counts of the single-argument constructor: 1 index, 5 search, 1 job-type-all
+        /// worker.
         /// </summary>
         internal const int DefaultMaxSearchWorkers = 5;
         internal const int DefaultMaxIndexWorkers = 1;
@@ -85,7 +85,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
         /// Intializes a new instance of the <see cref="NotesThreadpoolController"/> class.
         /// </summary>
         public NotesThreadpoolController(IATLoggingEx a_logger)
-            : this(1, 5, 1, a_logger)
+            : this(DefaultMaxIndexWorkers, DefaultMaxSearchWorkers, DefaultMaxJobTypeAllWorkers, a_logger)
         {
         }
 

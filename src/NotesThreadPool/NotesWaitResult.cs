@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 
 namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
 {
@@ -7,7 +8,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
         /// <summary>
         /// Matches the value WaitHandle.WaitAny returns when the timeout elapses.
         /// </summary>
-        public const Int32 WaitTimeout = (Int32)258L;   //WAIT_TIMEOUT;
+        public const Int32 WaitTimeout = WaitHandle.WaitTimeout;
 
         /// <summary>
         /// Returned by the queue's own wait when the handle is missing or the wait throws.
