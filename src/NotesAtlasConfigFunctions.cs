@@ -269,21 +269,21 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
         /// Unlike convert, this accepts "0x" in any case. If the hex digits fail, it falls back to
         /// a decimal parse of the digits without the prefix, so "0x12" that parses as hex gives 18.
         /// </summary>
-        protected static bool toNumber(string sparse, int nDefault, out int nNumber)
+        protected static bool toNumber(string sValue, int nDefault, out int nNumber)
         {
             nNumber = nDefault;
 
-            if (sparse == null)
+            if (sValue == null)
             {
                 return false;
             }
 
             int intValue = 0;
-            string valueStr = sparse;
+            string valueStr = sValue;
 
-            if (sparse.Length > 2 && sparse.StartsWith("0x", StringComparison.CurrentCultureIgnoreCase))
+            if (sValue.Length > 2 && sValue.StartsWith("0x", StringComparison.CurrentCultureIgnoreCase))
             {
-                valueStr = sparse.Substring(2);
+                valueStr = sValue.Substring(2);
                 if (int.TryParse(valueStr, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out intValue))
                 {
                     nNumber = intValue;

@@ -126,29 +126,28 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                 return true;
             }
 
-            char[] separators = DefaultSeparators;
             // Only the first two parts are kept: "-a:b=c" gives Argument "a", Value "b", and "c"
             // is dropped. "-:x" fails because the key is empty.
-            string[] sparsedArgs = str.Split(separators);
-            if (sparsedArgs == null)
+            string[] splitArgs = str.Split(DefaultSeparators);
+            if (splitArgs == null)
             {
                 return false;
             }
-            length = sparsedArgs.Length;
+            length = splitArgs.Length;
             if (length < 1)
             {
                 return false;
             }
-            if (string.IsNullOrEmpty(sparsedArgs[0]))
+            if (string.IsNullOrEmpty(splitArgs[0]))
             {
                 return false;
             }
-            Argument = sparsedArgs[0];
+            Argument = splitArgs[0];
             if (length < 2)
             {
                 return true;
             }
-            Value = sparsedArgs[1];
+            Value = splitArgs[1];
             return true;
         }
 
@@ -200,25 +199,25 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             }
             else
             {
-                string[] sparsedArgs = part1.Split(DefaultSeparators);
-                if (sparsedArgs == null)
+                string[] splitArgs = part1.Split(DefaultSeparators);
+                if (splitArgs == null)
                 {
                     return false;
                 }
-                length = sparsedArgs.Length;
+                length = splitArgs.Length;
                 if (length < 1)
                 {
                     return false;
                 }
-                if (string.IsNullOrEmpty(sparsedArgs[0]))
+                if (string.IsNullOrEmpty(splitArgs[0]))
                 {
                     return false;
                 }
-                part1 = sparsedArgs[0];
+                part1 = splitArgs[0];
                 key = part1.ToLower();
                 if (length > 1)
                 {
-                    part2 = sparsedArgs[1];
+                    part2 = splitArgs[1];
                 }
             }
             // Only keys in the predefined set are accepted; the set must hold lower-case keys, as

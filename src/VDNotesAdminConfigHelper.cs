@@ -36,9 +36,9 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             List<string> dbNames = new List<string>();
             try
             {
-                using (VDNotesSession Session = VDNotesSession.Create(a_password, ""))
+                using (VDNotesSession session = VDNotesSession.Create(a_password, ""))
                 {
-                    NotesDbDirectory dbDirectory = Session.Session.GetDbDirectory(a_servername);
+                    NotesDbDirectory dbDirectory = session.Session.GetDbDirectory(a_servername);
                     NotesDatabase dbOne = null;
                     try
                     {

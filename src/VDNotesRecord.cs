@@ -151,26 +151,26 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
         /// </summary>
         private bool TryGetSpecialColumn(string a_key, ref IVDValue a_value)
         {
-            bool resTakeOwnAccount = true;
+            bool isSpecialColumn = true;
             switch (a_key)
             {
                 case "UniversalID": // Special column UniversalID
                     {
-                        string val2 = NotesDoc.ObjectRef.UniversalID;
+                        string universalID = NotesDoc.ObjectRef.UniversalID;
                         // An empty id is logged but still passed to the filter and added, so the
                         // caller gets a value either way.
-                        if (string.IsNullOrEmpty(val2))
+                        if (string.IsNullOrEmpty(universalID))
                             Logger.WARNING(m_nameForLog + ", Notes.IDocument.UniversalID == null.");
-                        string val = m_recordFilter.FilterUniversalID(val2);
+                        string val = m_recordFilter.FilterUniversalID(universalID);
                         a_value.AddValue(val);
                         break;
                     }
                 case "NotesID": // Special column NoteID
                     {
-                        string val2 = NotesDoc.ObjectRef.NoteID;
-                        if (string.IsNullOrEmpty(val2))
+                        string noteID = NotesDoc.ObjectRef.NoteID;
+                        if (string.IsNullOrEmpty(noteID))
                             Logger.WARNING(m_nameForLog + ", Notes.IDocument.NoteID == null.");
-                        string val = m_recordFilter.FilterNotesID(val2);
+                        string val = m_recordFilter.FilterNotesID(noteID);
                         a_value.AddValue(val);
                         break;
                     }
@@ -190,11 +190,11 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                         break;
                     }
                 default:
-                    resTakeOwnAccount = false;
+                    isSpecialColumn = false;
                     break;
             }
 
-            return resTakeOwnAccount;
+            return isSpecialColumn;
         }
         #endregion
 

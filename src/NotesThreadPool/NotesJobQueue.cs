@@ -173,16 +173,16 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
             return clearQueue(ref m_indexJobs);
         }
 
-        private static Boolean setSignal(AutoResetEvent evSearch)
+        private static Boolean setSignal(AutoResetEvent signal)
         {
-            if (null == evSearch)
+            if (null == signal)
             {
                 return false;
             }
 
             try
             {
-                return evSearch.Set();
+                return signal.Set();
             }
             catch
             {
@@ -211,15 +211,15 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
             {
                 return true;
             }
-            foreach (NotesSearchJob van in saveCopy)
+            foreach (NotesSearchJob job in saveCopy)
             {
                 try
                 {
                     //Indicate waithandle, VDirAdapterNotesException
-                    van.LastException = new VDirAdapterNotesException(
+                    job.LastException = new VDirAdapterNotesException(
                                                 ResXNotesCommon.Ids_Exception_ThreadPoolClosingObj);
 
-                    van.SetSignalFinished();
+                    job.SetSignalFinished();
                 }
                 catch
                 {

@@ -36,27 +36,27 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.Transfer
             ref bool a_moreValuesAvailable, 
             AddPostRecordProzessing a_addPostRecordProzessing)
         {
-            NotesTransferStrategyData paraNotes = a_param as NotesTransferStrategyData;
+            NotesTransferStrategyData dbNotes = a_param as NotesTransferStrategyData;
             // Without Notes strategy data there is no configuration to build the link, so nothing
             // is transferred.
-            if (null == paraNotes)
+            if (null == dbNotes)
             {
                 return false;
             }
 
-            IVDValue rTmp;
+            IVDValue uniqueId;
             // Records without a UniversalID value are not transferred, whatever
             // a_skipOnMissingSource says.
-            if (a_sourceVals.TryGetValue(@"UniversalID", out rTmp))
+            if (a_sourceVals.TryGetValue(@"UniversalID", out uniqueId))
             {
-                string id = rTmp.GetStringValue(0);
-                string recordInfo = NotesLinkBuilder.CreateRecordInfo(paraNotes.NotesConfig, id);
+                string id = uniqueId.GetStringValue(0);
+                string recordInfo = NotesLinkBuilder.CreateRecordInfo(dbNotes.NotesConfig, id);
 
                 // An oversized link is not cut off; it is rebuilt around a fixed marker so the
                 // stored value keeps a valid record-info form.
                 if (recordInfo.Length > MaxRecordInfoLen)
                 {
-                    recordInfo = NotesLinkBuilder.CreateRecordInfo(paraNotes.NotesConfig, @"RecordInfo(MaxLenExceeded)");
+                    recordInfo = NotesLinkBuilder.CreateRecordInfo(dbNotes.NotesConfig, @"RecordInfo(MaxLenExceeded)");
                 }
 
                 a_destVal.AddValue(recordInfo);
