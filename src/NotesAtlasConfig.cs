@@ -117,8 +117,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             }
             string xPath = string.Format(FormatAdapterTraceNode, getAdapterName(), nodeName);
             //No Exception on Failure
-            XPathNavigator node = navigator.SelectSingleNode(xPath);
-            return node;
+            return navigator.SelectSingleNode(xPath);
         }
 
         /// <summary>
@@ -132,8 +131,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             }
             string xPath = string.Format(FormatAdapterMailboxNode, getAdapterName(), nodeName);
             //No Exception on Failure
-            XPathNavigator node = navigator.SelectSingleNode(xPath);
-            return node;
+            return navigator.SelectSingleNode(xPath);
         }
 
         /// <summary>
@@ -210,9 +208,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                 return false;
             }
 
-            // Copies the listing type once so the switch works on a single value for this call.
-            NotesMailboxTraceListingType tracingListType = m_mailboxListingType;
-            switch (tracingListType)
+            switch (m_mailboxListingType)
             {
                 case NotesMailboxTraceListingType.None:
                     return false;

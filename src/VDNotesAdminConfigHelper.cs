@@ -120,7 +120,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                 {
                     // Views is cast directly to an object array, so a result of another type
                     // throws and ends in the empty array below.
-                    foreach (NotesView notesView in (object[])((NotesDatabase)database.ObjectRef).Views)
+                    foreach (NotesView notesView in (object[])database.ObjectRef.Views)
                     {
                         viewNames.Add(notesView.Name);
                         // Each view is released after its name has been read.

@@ -23,7 +23,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             try
             {
                 // get columns
-                object itemArray = ((IDocument)a_notesDocument.ObjectRef).Items;
+                object itemArray = a_notesDocument.ObjectRef.Items;
 
                 // Items comes back as a COM variant; anything other than an object array means
                 // there is nothing to add.
@@ -39,11 +39,11 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                         // Entries that are not NotesItem stay null here and are skipped, but the
                         // finally block still runs for them.
                         column = columnObject as NotesItem;
-                        if (column != null && ((IItem2)column).Name != null)
+                        if (column != null && column.Name != null)
                         {
                             // The set ignores duplicates, so a field present in many documents is
                             // listed once.
-                            a_columnSet.Add(((IItem2)column).Name);
+                            a_columnSet.Add(column.Name);
                         }
                     }
                     finally
@@ -151,7 +151,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             {
                 // ColumnNames is cast with "as"; a result that is not an object array, as for a
                 // view without columns, gives no columns.
-                object[] columnArray = ((IView)view.ObjectRef).ColumnNames as object[];
+                object[] columnArray = view.ObjectRef.ColumnNames as object[];
                 foreach (object column in columnArray ?? new object[0])
                 {
                     // fill list

@@ -39,13 +39,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
         {
             get
             {
-                IATLoggingEx logger = m_logger;
-                if (logger == null)
-                {
-                    return Log.NotesCommon;
-                }
-
-                return logger;
+                return m_logger ?? Log.NotesCommon;
             }
         }
         #endregion
