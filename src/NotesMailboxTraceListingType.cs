@@ -1,10 +1,10 @@
 namespace CALBEREL.Atlas.VDir.Adapter.Notes
 {
+    /// <summary>
+    /// Selects which mailboxes get traced: none, all of them, or those in a list.
+    /// </summary>
     public enum NotesMailboxTraceListingType
     {
-        /// <summary>
-        /// Selects which mailboxes get traced: none, all of them, or those in a list.
-        /// </summary>
         None, All, List
     }
 }

@@ -1,10 +1,10 @@
 namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
 {
+    /// <summary>
+    /// Job types handled by the Notes thread pool.
+    /// </summary>
     public enum NotesJobType
     {
-        /// <summary>
-        /// Job types handled by the Notes thread pool.
-        /// </summary>
         None,
         Search,
         IndexSearch,

@@ -108,8 +108,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
         /// <returns></returns>
         internal bool IsAlive()
         {
-            // Only Running or Unstarted counts as alive, so a thread that is sleeping, waiting or
-            // blocked in Join reports false.
+            // ThreadState.Running is 0, so HasFlag(Running) always holds: a thread that is waiting
+            // for a task still counts as alive.
             if (!m_isRunning)
                 return false;
             if (m_thread == null)

@@ -229,8 +229,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
         }
 
         /// <summary>
-        /// Used by the watchdog; a worker that was asked to stop, whose thread ended, or whose
-        /// thread is neither running nor unstarted counts as dead and is replaced.
+        /// Used by the watchdog; a worker that was asked to stop, or whose thread ended, counts as
+        /// dead and is replaced.
         /// </summary>
         internal bool IsAlive()
         {
@@ -249,8 +249,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.NotesThreadPool
                 return false;
             }
 
-            // A thread blocked in a wait reports WaitSleepJoin without the Running flag, so this
-            // also returns false for a worker that is idle in the queue wait.
+            // ThreadState.Running is 0, so HasFlag(Running) always holds: a worker that is idle in
+            // the queue wait still counts as alive.
             if (t.ThreadState.HasFlag(ThreadState.Running) == false && t.ThreadState.HasFlag(ThreadState.Unstarted) == false)
             {
                 return false;
